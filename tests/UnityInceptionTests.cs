@@ -18,8 +18,8 @@ namespace Tests
             ContainerWiring.Instance.SetUp();
             var viewModel = ContainerWiring.Instance.Container.Resolve<MainWindowViewModel>();
             var raised = new List<string>();
-            viewModel.PropertyChanged += (sender, e) => raised.Add("ViewModel." + e.PropertyName);
-            viewModel.DummyModel.PropertyChanged += (sender, e) => raised.Add("Model." + e.PropertyName);
+            viewModel.PropertyChanged += (sender, e) => raised.Add((sender == viewModel ? "ViewModel." : "Other.") + e.PropertyName);
+            viewModel.DummyModel.PropertyChanged += (sender, e) => raised.Add((sender == viewModel.DummyModel ? "Model." : "Other.") + e.PropertyName);
 
             viewModel.DummyProp1 = "one";
             viewModel.DummyProp2 = "two";

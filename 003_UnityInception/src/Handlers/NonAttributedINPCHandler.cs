@@ -37,7 +37,7 @@ namespace UnityInception.Handlers
 
                     // Null when nothing has subscribed, in which case no event is raised.
                     if (eventDelegate != null)
-                        eventDelegate.Invoke(input.Target.GetType(),
+                        eventDelegate.Invoke(input.Target,
                                              new PropertyChangedEventArgs(propertyName));
                 }
             }
