@@ -29,12 +29,12 @@ namespace UnityInception
         {
             // A marked setter matches both the attribute handler and the blanket policy, so each
             // change shows two message boxes.
-            var testCode = string.Format("Note as we are using an HandlerAttribute and a blanket PolicyDefinition {0}" +
+            var note = string.Format("Note as we are using an HandlerAttribute and a blanket PolicyDefinition {0}" +
                                          " of * we will get 2 * INPC events for MainWindowViewModel, But I am keeping this in to show you the options", Environment.NewLine);
             MessageBox.Show(string.Format("{0} property changed in MainWindowViewModel{1}{1}{2}"
                                             , e.PropertyName
                                             , Environment.NewLine
-                                            , testCode));
+                                            , note));
         }
 
         void DummyModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

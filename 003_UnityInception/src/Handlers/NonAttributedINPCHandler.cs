@@ -24,7 +24,6 @@ namespace UnityInception.Handlers
             {
                 // Strips the four-character "set_" prefix, so "set_DummyProp1" gives "DummyProp1".
                 var propertyName = currentMethodName.Substring(4);
-                var member = input.Target.GetType().GetProperty(propertyName);
 
                 // The runtime type is the interception subclass, so the event's backing field is
                 // looked up on its base type.
